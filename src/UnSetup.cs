@@ -186,9 +186,7 @@ namespace UnSetup
             if (attribute == null)
                 throw new Exception("无法获取配置文件中客户端的按住路径信息！请确认文件：" + configPath);
 
-            // InnerXml returns the attribute value in escaped form, so a path containing & would
-            // come back as &amp;.
-            return attribute.InnerXml;
+            return attribute.Value;
         }
     }
 }
