@@ -15,6 +15,7 @@ namespace UnSetup.Tests
         const string ProductKey = "077FD3E80D774964FBBED83F230C930C";
         readonly string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
         readonly string products;
+        readonly string productFolder;
         readonly string settings = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Raltafen", "InstallPath.xml");
 
@@ -23,7 +24,8 @@ namespace UnSetup.Tests
             // Mono keeps each key as a folder named in lower case; the upper-case link is the name
             // Windows lists the product under.
             products = Path.Combine(root, "registry", "ClassesRoot", "installer", "products");
-            Directory.CreateDirectory(Path.Combine(products, ProductKey.ToLower()));
+            productFolder = Path.Combine(products, ProductKey.ToLower());
+            Directory.CreateDirectory(productFolder);
             Directory.CreateDirectory(Path.Combine(products, "otherproduct"));
             Process.Start("ln", "-s " + ProductKey.ToLower() + " " + Path.Combine(products, ProductKey)).WaitForExit();
             Directory.CreateDirectory(Path.GetDirectoryName(settings));
@@ -54,7 +56,7 @@ namespace UnSetup.Tests
             string errors;
             Assert.Equal(0, Run(out errors));
 
-            Assert.False(Directory.Exists(Path.Combine(products, ProductKey.ToLower())));
+            Assert.False(Directory.Exists(productFolder));
             Assert.True(Directory.Exists(Path.Combine(products, "otherproduct")));
             Assert.False(Directory.Exists(folder));
             Assert.False(File.Exists(settings));
@@ -66,12 +68,12 @@ namespace UnSetup.Tests
             string errors;
             Assert.NotEqual(0, Run(out errors));
             Assert.Contains("无法找到系统路径的配置文件", errors);
-            Assert.True(Directory.Exists(Path.Combine(products, ProductKey.ToLower())));
+            Assert.True(Directory.Exists(productFolder));
 
             File.WriteAllText(settings, "<InstallPath path=\"/tmp\"/>");
             Assert.NotEqual(0, Run(out errors));
             Assert.Contains("无法获取配置文件中客户端的按住路径信息", errors);
-            Assert.True(Directory.Exists(Path.Combine(products, ProductKey.ToLower())));
+            Assert.True(Directory.Exists(productFolder));
         }
     }
 }

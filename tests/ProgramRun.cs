@@ -49,17 +49,13 @@ namespace UnSetup.Tests
             }
         }
 
-        /// <summary>Waits, at most 10 s, for the stand-in's report in the file MSIEXEC_LOG names.</summary>
+        /// <summary>Waits, at most 10 s, for the stand-in's report in the file MSIEXEC_LOG names (the test creates it).</summary>
         public static string[] WaitForReport(string log)
         {
             DateTime deadline = DateTime.Now.AddSeconds(10);
-            while (DateTime.Now < deadline)
-            {
-                if (File.Exists(log) && new FileInfo(log).Length > 0)
-                    return File.ReadAllLines(log);
+            while (new FileInfo(log).Length == 0 && DateTime.Now < deadline)
                 Thread.Sleep(50);
-            }
-            return File.Exists(log) ? File.ReadAllLines(log) : new string[0];
+            return File.ReadAllLines(log);
         }
     }
 }
