@@ -138,8 +138,13 @@ namespace UnSetup
                         }
                     }
 
-                    //2.3 删除目录（本卸载程序将最后一个文件被调用）
-                    Directory.Delete(installPath, true);
+                    //2.3 删除目录
+                    // Windows cannot delete the file of a running program, so the folder is kept,
+                    // holding only this program, when this program runs from it.
+                    string programFolder = Path.GetDirectoryName(Application.ExecutablePath);
+                    if (!string.Equals(Path.GetFullPath(installPath).TrimEnd('\\', '/'), programFolder,
+                                       StringComparison.OrdinalIgnoreCase))
+                        Directory.Delete(installPath, true);
                 }
                 catch (Exception ex)
                 {
