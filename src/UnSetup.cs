@@ -119,22 +119,22 @@ namespace UnSetup
                     string[] dirs = Directory.GetDirectories(installPath);
                     if (dirs != null && dirs.Length > 0)
                     {
-                        for (int i1 = 0; i1 < dirs.Length; i1++)
-                            Directory.Delete(dirs[i1], true);
+                        for (int i = 0; i < dirs.Length; i++)
+                            Directory.Delete(dirs[i], true);
                     }
 
                     //2.2 循环删除当前目录下的文件
                     string[] files = Directory.GetFiles(installPath);
                     if (files != null && files.Length > 0)
                     {
-                        for (int i2 = 0; i2 < files.Length; i2++)
+                        for (int i = 0; i < files.Length; i++)
                         {
                             // This executable is skipped by name in lower case, so a renamed copy
                             // would be deleted like any other file.
-                            string fileName = Path.GetFileName(files[i2]);
+                            string fileName = Path.GetFileName(files[i]);
                             //当前文件与本程序不一致时，可以删除
                             if (fileName.ToLower() != ASSEMBLYNAME)
-                                File.Delete(files[i2]);
+                                File.Delete(files[i]);
                         }
                     }
 
